@@ -33,6 +33,7 @@ public class Menu : MonoBehaviour {
     private string roomName;
     private bool firstTime;
     private bool setReward;
+    private bool matchPaid;
     private List<Sprite> flags;
     private InterstitialAd interstitial;
     private RewardBasedVideoAd rewardBasedVideo;
@@ -98,23 +99,22 @@ public class Menu : MonoBehaviour {
     private void RequestInterstitial() {
         interstitial = new InterstitialAd(Constants.ADMOB_INTERSTITIAL_ID);
         var request = new AdRequest.Builder().AddExtra("max_ad_content_rating", "G").Build();
-        if (!setReward) {
-            interstitial.OnAdClosed += HandleOnAdClosed;
-
-            setReward = true;
-        }
+        interstitial.OnAdClosed += HandleOnAdClosed;
 
         interstitial.LoadAd(request);
     }
 
     /// <summary>
-    /// RewardBasedVideoAd is a shared instance, so this handler is added to the same object on
-    /// every call.
+    /// RewardBasedVideoAd is a shared instance, so its handler is added once.
     /// </summary>
     private void RequestReward() {
         rewardBasedVideo = RewardBasedVideoAd.Instance;
         var request = new AdRequest.Builder().Build();
-        rewardBasedVideo.OnAdRewarded += HandleRewardBasedVideoRewarded;
+        if (!setReward) {
+            rewardBasedVideo.OnAdRewarded += HandleRewardBasedVideoRewarded;
+            setReward = true;
+        }
+
         rewardBasedVideo.LoadAd(request, Constants.ADMOB_REWARD_ID);
     }
 
@@ -177,9 +177,9 @@ public class Menu : MonoBehaviour {
                 matchInfoPanel.GetChild(6).GetComponent<Text>().text = "200";
             }
 
-            // This branch is entered on every frame from the moment the pot is clamped to 200
-            // until the scene changes.
-            if (totalMoney == 200) {
+            // The entry fee is paid and the level loaded once, when the pot first reaches 200.
+            if (totalMoney == 200 && !matchPaid) {
+                matchPaid = true;
                 PlayerPrefs.SetInt("coin", PlayerPrefs.GetInt("coin") - Constants.MATCH_JOIN_COIN);
                 PlayerPrefs.Save();
                 if (coinSound.enabled)

@@ -75,6 +75,8 @@ public static class Host
     {
         switch (verb)
         {
+            case "":
+                break;
             case "click":
                 var handler = p.Behaviours.Select(b => (b, m: b.GetType().GetMethod(a[0]))).First(h => h.m != null);
                 handler.m.Invoke(handler.b, a.Length > 1 ? new object[] { int.Parse(a[1]) } : null);

@@ -31,13 +31,6 @@ public class JobTests
         File.WriteAllLines(name + ".prefs", new[] { "firstTime=1", "logined=1", "coin=500", "username=" + name, "team=" + name + "FC",
             "PlayDate=" + Convert.ToString(DateTime.Now) }.Concat(prefs));
 
-    static string[] Match(params string[] prefsOfB)
-    {
-        SignedIn("A");
-        SignedIn("B", prefsOfB);
-        return Run(Formed + "A show\nB show\n");
-    }
-
     [Fact]
     public void M1_FirstLaunchSignsIn()
     {
@@ -176,7 +169,9 @@ public class JobTests
     [Fact]
     public void G1_FormationPutsTenFootballersAndTheBall()
     {
-        var o = Match();
+        SignedIn("A");
+        SignedIn("B");
+        var o = Run(Formed + "A show\nB show\n");
         foreach (var shown in o[^2..])
         {
             Assert.Equal(10, shown.Split('\n').Count(l => l.Contains("| Team(Clone) sprite")));

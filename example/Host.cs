@@ -3,6 +3,7 @@
 // scripts look up. Missing art is blank sprites.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -52,7 +53,7 @@ public static class Host
     {
         if (w[0] == "wait")
         {
-            Frames((int)Math.Round(float.Parse(w[1]) / Phone.Step));
+            Frames((int)Math.Round(float.Parse(w[1], CultureInfo.InvariantCulture) / Phone.Step));
             return;
         }
         if (!phones.TryGetValue(w[0], out var p))
@@ -91,7 +92,7 @@ public static class Host
             case "drag":
                 var mine = p.Behaviours.OfType<Footballer>().Where(f => f.GetComponent<PhotonView>().isMine).ElementAt(int.Parse(a[0]));
                 mine.Send("OnMouseDown");
-                var xy = a[1].Split(' ').Select(float.Parse).ToArray();
+                var xy = a[1].Split(' ').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
                 p.MousePosition = new Vector3(xy[0], xy[1]);
                 p.Touches = new Touch[1];
                 break;

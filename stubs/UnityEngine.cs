@@ -116,7 +116,6 @@ namespace UnityEngine
         internal bool activeSelf = true;
         public string tag = "Untagged";
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
 
         public GameObject(string name, Transform parent = null)
         {

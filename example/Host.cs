@@ -97,12 +97,12 @@ public static class Host
                 p.Touches = new Touch[1];
                 break;
             case "trigger":
-                Tell(Find(p, a[0]), "OnTriggerEnter2D", Find(p, a[1].Split(' ')[0]).GetComponent<Collider2D>());
+                Find(p, a[0]).Send("OnTriggerEnter2D", Find(p, a[1].Split(' ')[0]).GetComponent<Collider2D>());
                 break;
             case "collide":
                 var (one, other) = (Find(p, a[0]), Find(p, a[1].Split(' ')[0]));
-                Tell(one, "OnCollisionEnter2D", new Collision2D { gameObject = other });
-                Tell(other, "OnCollisionEnter2D", new Collision2D { gameObject = one });
+                one.Send("OnCollisionEnter2D", new Collision2D { gameObject = other });
+                other.Send("OnCollisionEnter2D", new Collision2D { gameObject = one });
                 break;
             case "pause":
                 p.Broadcast("OnApplicationPause", true);
@@ -143,12 +143,6 @@ public static class Host
 
     static GameObject Find(Phone p, string name) =>
         p.Objects.First(o => o.activeInHierarchy && (o.name == name || o.name == name + "(Clone)"));
-
-    static void Tell(GameObject o, string method, object arg)
-    {
-        foreach (var b in o.GetComponents<MonoBehaviour>())
-            b.Send(method, arg);
-    }
 
     /// <summary>Prints the object, if active, with what it shows, then its children; a bare child is left out.</summary>
     static void Show(Phone p, GameObject o, string parent)

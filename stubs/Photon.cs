@@ -165,11 +165,7 @@ public class PhotonView : MonoBehaviour
     internal static PhotonView Find(int id) =>
         Phone.Current.Objects.Select(o => o.GetComponent<PhotonView>()).FirstOrDefault(v => v != null && v.viewID == id);
 
-    internal void Serialize(PhotonStream stream)
-    {
-        foreach (var b in GetComponents<MonoBehaviour>())
-            b.Send("OnPhotonSerializeView", stream, new PhotonMessageInfo());
-    }
+    internal void Serialize(PhotonStream stream) => gameObject.Send("OnPhotonSerializeView", stream, new PhotonMessageInfo());
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {

@@ -140,6 +140,13 @@ namespace UnityEngine
             return c;
         }
 
+        /// <summary>Calls the method on each behaviour of this object that has it, private ones too.</summary>
+        internal void Send(string method, params object[] args)
+        {
+            foreach (var b in components.OfType<MonoBehaviour>())
+                b.Send(method, args);
+        }
+
         public T GetComponent<T>() where T : class => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() where T : class => components.OfType<T>().ToArray();
 

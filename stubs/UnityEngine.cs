@@ -55,7 +55,10 @@ namespace UnityEngine
             if (PendingScene != null)
             {
                 foreach (var o in Objects)
+                {
+                    o.Send("OnDestroy");
                     o.destroyed = true;
+                }
                 Objects.Clear();
                 routines.Clear();
                 var scene = PendingScene;
@@ -67,6 +70,7 @@ namespace UnityEngine
             foreach (var b in live.Where(b => !b.started))
             {
                 b.started = true;
+                b.Send("OnApplicationPause", false);
                 b.Send("Start");
             }
             foreach (var b in live)

@@ -256,7 +256,7 @@ public class Match : MonoBehaviour
                 }
                 if (matchMoney < 0)
                 {
-                    matchMoney = Mathf.Abs(matchMoney);
+                    matchMoney = 0;
                 }
                 if (tempMoney < 0)
                 {
@@ -489,7 +489,7 @@ public class Match : MonoBehaviour
 
     public void OnPhotonPlayerDisconnected(PhotonPlayer player)
     {
-        if (matchStatu != MatchStatu.Win)
+        if (matchStatu != MatchStatu.Win && matchStatu != MatchStatu.Lose)
         {
             matchStatu = MatchStatu.Win;
             PhotonNetwork.automaticallySyncScene = false;
@@ -513,7 +513,7 @@ public class Match : MonoBehaviour
             PhotonNetwork.LeaveRoom();
             PhotonNetwork.Disconnect();
         }
-        else
+        else if (!PhotonNetwork.inRoom && matchStatu != MatchStatu.Win)
         {
             matchStatu = MatchStatu.Lose;
             PhotonNetwork.automaticallySyncScene = false;
@@ -523,7 +523,7 @@ public class Match : MonoBehaviour
     [PunRPC]
     void UserLeft()
     {
-        if (matchStatu != MatchStatu.Win)
+        if (matchStatu != MatchStatu.Win && matchStatu != MatchStatu.Lose)
         {
             matchStatu = MatchStatu.Win;
             PhotonNetwork.automaticallySyncScene = false;

@@ -179,6 +179,7 @@ public class JobTests
             Assert.Contains("| LeftPlayer/Name \"A\"", shown);
             Assert.Contains("| RightPlayer/Name \"B\"", shown);
             Assert.DoesNotContain("FormationPanel", shown);
+            Assert.DoesNotContain("LosePanel", shown);
         }
         Assert.Contains("A| Team(Clone) sprite Team1_0 at (-8.00, 0.00)\n", o[^2]);
         Assert.Contains("B| Team(Clone) sprite Team4_0 at (8.00, 0.00) turned 180", o[^1]);
@@ -210,7 +211,7 @@ public class JobTests
         SignedIn("B", "sound=1");
         var o = Run(Formed + "A trigger Ball FieldGoalRight\nwait 0.1\nA show\nB show\nwait 2\n" +
                     "B trigger Ball FieldGoalRight\nwait 2\nB trigger Ball FieldGoalRight\nwait 2\nA show\nB show\nwait 2\nA show\n" +
-                    "A collide Ball Team\nB collide Ball Team\nA prefs\n");
+                    "A collide Ball Team\nB collide Ball Team\nA prefs\nA click MenuBtn\nwait 0.2\nB show\nB prefs\n");
         Assert.Contains("A| LeftPlayer/Score \"1\"", o[F + 2]);
         Assert.Contains("A| GoalImage image\n", o[F + 2]);
         Assert.Contains("B| LeftPlayer/Score \"1\"", o[F + 3]);
@@ -221,6 +222,8 @@ public class JobTests
         Assert.Contains("A: sound BallHit", o[F + 13]);
         Assert.Equal("B collide Ball Team\n", o[F + 14]);
         Assert.Contains("A| coin=550", o[F + 15]);
+        Assert.DoesNotContain("WinPanel", o[F + 18]);
+        Assert.Contains("B| coin=450", o[F + 19]);
     }
 
     [Fact]
@@ -228,11 +231,12 @@ public class JobTests
     {
         SignedIn("A");
         SignedIn("B");
-        var o = Run(Formed + "B pause\nwait 3\nA show\nB resume\nwait 0.1\nB show\nA prefs\nB prefs\n");
+        var o = Run(Formed + "B pause\nwait 3\nA show\nB resume\nwait 0.1\nB show\nA prefs\nB prefs\nA pause\nA resume\nA show\n");
         Assert.Contains("A| WinPanel/MyMoney \"550\"\nA| WinPanel/MatchMoney \"0\"\nA| WinPanel/MenuBtn button\n", o[F + 2]);
         Assert.Contains("B| LosePanel", o[F + 5]);
         Assert.Contains("A| coin=550", o[F + 6]);
         Assert.Contains("B| coin=450", o[F + 7]);
+        Assert.DoesNotContain("LosePanel", o[F + 10]);
     }
 
     [Fact]

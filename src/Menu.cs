@@ -105,7 +105,8 @@ public class Menu : MonoBehaviour {
     }
 
     /// <summary>
-    /// RewardBasedVideoAd is a shared instance, so its handler is added once.
+    /// RewardBasedVideoAd is a shared instance, so its handler is added once, and removed when the
+    /// menu is destroyed.
     /// </summary>
     private void RequestReward() {
         rewardBasedVideo = RewardBasedVideoAd.Instance;
@@ -129,6 +130,10 @@ public class Menu : MonoBehaviour {
         PlayerPrefs.SetInt("coin", PlayerPrefs.GetInt("coin") + Constants.REWARD_AD_COIN);
         PlayerPrefs.Save();
         RequestReward();
+    }
+
+    private void OnDestroy() {
+        rewardBasedVideo.OnAdRewarded -= HandleRewardBasedVideoRewarded;
     }
 
     private static void HandleNotificationOpened() { }

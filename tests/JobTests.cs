@@ -244,13 +244,14 @@ public class JobTests
     {
         SignedIn("A");
         SignedIn("B");
-        var o = Run(Formed + "B click MenuBtn\nwait 0.2\nB show\nA show\nA click MenuBtn\nwait 0.2\nA show\n" +
+        var o = Run(Formed + "B click MenuBtn\nwait 0.2\nB show\nB click RewardAdBtn\nB prefs\nA show\nA click MenuBtn\nwait 0.2\nA show\n" +
                     Formed + "A trigger Ball FieldGoalRight\nwait 0.1\nB show\nB prefs\n");
         Assert.Contains("B: log Joined room : lobby", o[F + 1]);
         Assert.Contains("B| MainMenu", o[F + 2]);
-        Assert.Contains("A| WinPanel", o[F + 3]);
-        Assert.Contains("A| MainMenu", o[F + 6]);
-        Assert.Contains("B| LeftPlayer/Score \"1\"", o[2 * F + 9]);
-        Assert.Contains("B| coin=400", o[2 * F + 10]);
+        Assert.Contains("B| coin=550", o[F + 4]);
+        Assert.Contains("A| WinPanel", o[F + 5]);
+        Assert.Contains("A| MainMenu", o[F + 8]);
+        Assert.Contains("B| LeftPlayer/Score \"1\"", o[2 * F + 11]);
+        Assert.Contains("B| coin=500", o[2 * F + 12]);
     }
 }

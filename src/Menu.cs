@@ -307,9 +307,7 @@ public class Menu : MonoBehaviour {
                 else {
                     // The first lobby join only stores a stamp, so the first daily reward comes a
                     // day later.
-                    var newDate = DateTime.Now;
-                    var newDateString = Convert.ToString(newDate);
-                    PlayerPrefs.SetString("PlayDate", newDateString);
+                    PlayerPrefs.SetString("PlayDate", Convert.ToString(DateTime.Now));
                     PlayerPrefs.Save();
                     OpenScreen(4);
                     settingsObj.SetActive(true);
@@ -591,10 +589,9 @@ public class Menu : MonoBehaviour {
             screens[7].transform.GetChild(4).gameObject.SetActive(false);
             screens[7].transform.GetChild(5).gameObject.SetActive(true);
             outputStr = getFriendUsername.text;
-            var otherPlayers = PhotonNetwork.otherPlayers;
             // Only players in the same room are listed, so a friend who is in a match or not
             // connected is not found.
-            foreach (var player in otherPlayers)
+            foreach (var player in PhotonNetwork.otherPlayers)
                 if (player.NickName == outputStr) {
                     bEql = true;
                     screens[7].transform.GetChild(5).GetComponent<Text>().text = "Waiting for " + outputStr + " response";
@@ -709,9 +706,7 @@ public class Menu : MonoBehaviour {
         // PlayDate is reset to the moment of claiming, so the next reward is available 24 hours
         // later.
         PlayerPrefs.SetInt("coin", PlayerPrefs.GetInt("coin") + Constants.DAILY_EARN_COIN);
-        var newDate = DateTime.Now;
-        var newDateString = Convert.ToString(newDate);
-        PlayerPrefs.SetString("PlayDate", newDateString);
+        PlayerPrefs.SetString("PlayDate", Convert.ToString(DateTime.Now));
         PlayerPrefs.Save();
         OpenScreen(4);
         settingsObj.SetActive(true);

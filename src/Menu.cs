@@ -26,12 +26,12 @@ public class Menu : MonoBehaviour {
     public Image musicImg;
     public Image soundImg;
 
-    private float money1;
-    private float money2;
+    private float leftMoney;
+    private float rightMoney;
     private float totalMoney;
     private string opName;
     private string roomName;
-    private bool firstTime;
+    private bool menuShown;
     private bool setReward;
     private bool matchPaid;
     private List<Sprite> flags;
@@ -73,8 +73,8 @@ public class Menu : MonoBehaviour {
                 }
         }
 
-        money1 = Constants.MATCH_JOIN_COIN;
-        money2 = Constants.MATCH_JOIN_COIN;
+        leftMoney = Constants.MATCH_JOIN_COIN;
+        rightMoney = Constants.MATCH_JOIN_COIN;
         statu = Statu.None;
         PhotonNetwork.ConnectUsingSettings("0.1");
         PhotonNetwork.automaticallySyncScene = false;
@@ -153,23 +153,23 @@ public class Menu : MonoBehaviour {
 
             if (!coinSound.enabled)
                 coinSound.enabled = true;
-            if (money1 > 0) {
+            if (leftMoney > 0) {
                 // The stakes drain at 40 per second and the pot fills at 80 per second. The pot
                 // reaches 200 after 2.5 seconds.
-                money1 -= 40 * Time.deltaTime;
-                matchInfoPanel.GetChild(2).GetComponent<Text>().text = "" + Mathf.RoundToInt(money1);
+                leftMoney -= 40 * Time.deltaTime;
+                matchInfoPanel.GetChild(2).GetComponent<Text>().text = "" + Mathf.RoundToInt(leftMoney);
             }
             else {
-                money1 = 0;
+                leftMoney = 0;
                 matchInfoPanel.GetChild(2).GetComponent<Text>().text = "0";
             }
 
-            if (money2 > 0) {
-                money2 -= 40 * Time.deltaTime;
-                matchInfoPanel.GetChild(5).GetComponent<Text>().text = "" + Mathf.RoundToInt(money2);
+            if (rightMoney > 0) {
+                rightMoney -= 40 * Time.deltaTime;
+                matchInfoPanel.GetChild(5).GetComponent<Text>().text = "" + Mathf.RoundToInt(rightMoney);
             }
             else {
-                money2 = 0;
+                rightMoney = 0;
                 matchInfoPanel.GetChild(5).GetComponent<Text>().text = "0";
             }
 
@@ -281,9 +281,9 @@ public class Menu : MonoBehaviour {
             }
         }
         else {
-            // firstTime is set once the menu has been shown, so later returns to "lobby" skip the
+            // menuShown is set once the menu has been shown, so later returns to "lobby" skip the
             // daily reward check.
-            if (!firstTime) {
+            if (!menuShown) {
                 var date = PlayerPrefs.GetString("PlayDate");
                 if (date.Length > 0) {
                     var oldDate = Convert.ToDateTime(date);
@@ -301,7 +301,7 @@ public class Menu : MonoBehaviour {
                         profileObj.SetActive(true);
                         shopObj.SetActive(true);
                         videoObj.SetActive(true);
-                        firstTime = true;
+                        menuShown = true;
                     }
                 }
                 else {
@@ -314,7 +314,7 @@ public class Menu : MonoBehaviour {
                     profileObj.SetActive(true);
                     shopObj.SetActive(true);
                     videoObj.SetActive(true);
-                    firstTime = true;
+                    menuShown = true;
                 }
             }
 
@@ -338,18 +338,18 @@ public class Menu : MonoBehaviour {
             screens[6].transform.GetChild(2).gameObject.SetActive(false);
             screens[6].transform.GetChild(3).gameObject.SetActive(true);
             screens[6].transform.GetChild(4).gameObject.SetActive(false);
-            var s = flags[PlayerPrefs.GetInt("flag")];
+            var leftFlag = flags[PlayerPrefs.GetInt("flag")];
             // On both clients, slots 0 to 2 show the left player and slots 3 to 5 show the right
             // player.
-            matchInfoPanel.GetChild(0).GetComponent<Image>().sprite = s;
+            matchInfoPanel.GetChild(0).GetComponent<Image>().sprite = leftFlag;
             matchInfoPanel.GetChild(0).GetComponent<RectTransform>().sizeDelta =
-                new Vector2(s.texture.width, s.texture.height);
+                new Vector2(leftFlag.texture.width, leftFlag.texture.height);
             matchInfoPanel.GetChild(1).GetComponent<Text>().text = PhotonNetwork.player.NickName;
             matchInfoPanel.GetChild(2).GetComponent<Text>().text = "100";
-            var s2 = flags[flagID];
-            matchInfoPanel.GetChild(3).GetComponent<Image>().sprite = s2;
+            var rightFlag = flags[flagID];
+            matchInfoPanel.GetChild(3).GetComponent<Image>().sprite = rightFlag;
             matchInfoPanel.GetChild(3).GetComponent<RectTransform>().sizeDelta =
-                new Vector2(s2.texture.width, s2.texture.height);
+                new Vector2(rightFlag.texture.width, rightFlag.texture.height);
             matchInfoPanel.GetChild(4).GetComponent<Text>().text = userName;
             matchInfoPanel.GetChild(5).GetComponent<Text>().text = "100";
         }
@@ -357,16 +357,16 @@ public class Menu : MonoBehaviour {
             screens[6].transform.GetChild(2).gameObject.SetActive(false);
             screens[6].transform.GetChild(3).gameObject.SetActive(true);
             screens[6].transform.GetChild(4).gameObject.SetActive(false);
-            var s = flags[flagID];
-            matchInfoPanel.GetChild(0).GetComponent<Image>().sprite = s;
+            var leftFlag = flags[flagID];
+            matchInfoPanel.GetChild(0).GetComponent<Image>().sprite = leftFlag;
             matchInfoPanel.GetChild(0).GetComponent<RectTransform>().sizeDelta =
-                new Vector2(s.texture.width, s.texture.height);
+                new Vector2(leftFlag.texture.width, leftFlag.texture.height);
             matchInfoPanel.GetChild(1).GetComponent<Text>().text = userName;
             matchInfoPanel.GetChild(2).GetComponent<Text>().text = "100";
-            var s2 = flags[PlayerPrefs.GetInt("flag")];
-            matchInfoPanel.GetChild(3).GetComponent<Image>().sprite = s2;
+            var rightFlag = flags[PlayerPrefs.GetInt("flag")];
+            matchInfoPanel.GetChild(3).GetComponent<Image>().sprite = rightFlag;
             matchInfoPanel.GetChild(3).GetComponent<RectTransform>().sizeDelta =
-                new Vector2(s2.texture.width, s2.texture.height);
+                new Vector2(rightFlag.texture.width, rightFlag.texture.height);
             matchInfoPanel.GetChild(4).GetComponent<Text>().text = PhotonNetwork.player.NickName;
             matchInfoPanel.GetChild(5).GetComponent<Text>().text = "100";
         }
@@ -422,10 +422,10 @@ public class Menu : MonoBehaviour {
 
     public void ProfileBtn() {
         OpenScreen(5);
-        var s = flags[PlayerPrefs.GetInt("flag")];
-        screens[5].transform.GetChild(2).GetComponent<Image>().sprite = s;
+        var flag = flags[PlayerPrefs.GetInt("flag")];
+        screens[5].transform.GetChild(2).GetComponent<Image>().sprite = flag;
         screens[5].transform.GetChild(2).GetComponent<RectTransform>().sizeDelta =
-            new Vector2(s.texture.width, s.texture.height);
+            new Vector2(flag.texture.width, flag.texture.height);
         screens[5].transform.GetChild(3).GetComponent<Text>().text = "Username: " + PlayerPrefs.GetString("username");
         screens[5].transform.GetChild(4).GetComponent<Text>().text = "Team: " + PlayerPrefs.GetString("team");
         screens[5].transform.GetChild(5).GetComponent<Text>().text = "Coin: " + PlayerPrefs.GetInt("coin");
@@ -581,29 +581,29 @@ public class Menu : MonoBehaviour {
     }
 
     public void InviteBtn() {
-        var outputStr = string.Empty;
-        var bEql = false;
+        var friendName = string.Empty;
+        var found = false;
         if (getFriendUsername.text.Length >= 3) {
             screens[7].transform.GetChild(2).gameObject.SetActive(false);
             screens[7].transform.GetChild(3).gameObject.SetActive(false);
             screens[7].transform.GetChild(4).gameObject.SetActive(false);
             screens[7].transform.GetChild(5).gameObject.SetActive(true);
-            outputStr = getFriendUsername.text;
+            friendName = getFriendUsername.text;
             // Only players in the same room are listed, so a friend who is in a match or not
             // connected is not found.
             foreach (var player in PhotonNetwork.otherPlayers)
-                if (player.NickName == outputStr) {
-                    bEql = true;
-                    screens[7].transform.GetChild(5).GetComponent<Text>().text = "Waiting for " + outputStr + " response";
+                if (player.NickName == friendName) {
+                    found = true;
+                    screens[7].transform.GetChild(5).GetComponent<Text>().text = "Waiting for " + friendName + " response";
                     screens[7].transform.GetChild(6).GetComponent<Button>().interactable = false;
                     // Sent to everyone in the room. Each receiver keeps it only if the second
                     // argument equals its own stored username.
                     GetComponent<PhotonView>().RPC("Invited", PhotonTargets.Others,
-                        PlayerPrefs.GetString("username"), outputStr);
+                        PlayerPrefs.GetString("username"), friendName);
                     break;
                 }
 
-            if (!bEql)
+            if (!found)
                 screens[7].transform.GetChild(5).GetComponent<Text>().text = "User is not online or in a match";
         }
 
@@ -713,7 +713,7 @@ public class Menu : MonoBehaviour {
         profileObj.SetActive(true);
         shopObj.SetActive(true);
         videoObj.SetActive(true);
-        firstTime = true;
+        menuShown = true;
         statu = Statu.InLobby;
     }
 

@@ -62,7 +62,7 @@ public class Footballer : MonoBehaviour
         }
         else
         {
-            if (rb.velocity.magnitude <= (0.3f))
+            if (rb.velocity.magnitude <= 0.3f)
             {
                 rb.velocity = Vector2.zero;
                 rb.angularVelocity = 0f;

@@ -167,7 +167,7 @@ public class Match : MonoBehaviour
             Vector3 vec = formations.GetChild(formationID).GetChild(i).position;
             if (side == "left")
             {
-                sp = PhotonNetwork.Instantiate("Team", new Vector3(vec.x, vec.y, vec.z), Quaternion.identity, 0);
+                sp = PhotonNetwork.Instantiate("Team", vec, Quaternion.identity, 0);
             }
             else if (side == "right")
             {
